@@ -68,5 +68,19 @@ namespace BACnet
         /// PDU size is the APDU limit plus the NPDU limit: 1476 + 26 = 1502, and 480 + 26 = 506.
         /// </summary>
         public const uint MAX_PDU_IP = 1502;
+
+        // NPDU control octet bits
+        public enum BacnetNpduControl_flag : byte
+        {
+            BACNET_CONTROL_DESTINATION = 0x20,
+            BACNET_CONTROL_SOURCE = 0x08,
+            BACNET_CONTROL_EXPECTING_REPLY = 0x04
+        }
+
+        // Character sets of a character string
+        public enum BACNET_CHARACTER_ENCODING : byte
+        {
+            CHARACTER_ANSI_X34 = 0
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using BACNET_APPLICATION_TAG_ = BACnet.BACNET_APPLICATION_TAG;
 
 namespace BACnet
 {

@@ -266,6 +266,7 @@ namespace ApplicationUploader
             this.ShowIcon = false;
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text = "Application Uploader";
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.MainForm_FormClosing);
             this.panelUpdate.ResumeLayout(false);
             this.panelUpdate.PerformLayout();
             this.panelManual.ResumeLayout(false);
@@ -1299,7 +1300,7 @@ namespace ApplicationUploader
 			bool ret = true;
 			// In BACnet mode each marked device is addressed in turn and gets the full upload
 			// sequence.
-			if( Communication.Configuration.Current.ComMode == Communication.ComModeType.Bacnet )
+			if( Communication.Configuration.Current.ComMode == Communication.ComModeType.BACnetIP )
 			{
 				foreach( Communication.DeviceCom d in Communication.Configuration.Current.Devices )
 				{
