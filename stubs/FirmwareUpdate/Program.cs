@@ -1,0 +1,13 @@
+// Stand-in for FirmwareUpdate.exe, the maker's separate flashing program, which is not on this
+// machine. It flashes nothing: it appends the argument it was started with (the path of
+// devices\<name>.bin) to FirmwareUpdate.log beside it and exits, so the hand-off can be checked.
+using System;
+using System.IO;
+
+class FirmwareUpdate
+{
+    static void Main(string[] args)
+    {
+        File.AppendAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FirmwareUpdate.log"), string.Join(" ", args) + "\n");
+    }
+}
