@@ -8,6 +8,8 @@ class FirmwareUpdate
 {
     static void Main(string[] args)
     {
-        File.AppendAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FirmwareUpdate.log"), string.Join(" ", args) + "\n");
+        // the uploader starts it as <folder>\FirmwareUpdate.exe
+        string folder = Path.GetDirectoryName(typeof(FirmwareUpdate).Assembly.Location.Replace('\\', '/'));
+        File.AppendAllText(Path.Combine(folder, "FirmwareUpdate.log"), string.Join(" ", args) + "\n");
     }
 }
