@@ -191,3 +191,40 @@ public class UploadErrorTests
         }
     }
 }
+
+public class UploaderWindowTests
+{
+    [Fact]
+    public void ClosingWindowAbortsUpload()
+    {
+        using (Rig rig = new Rig())
+        {
+            int port = Rig.Port();
+            string device = rig.Device("tcp-listen:127.0.0.2:" + port);
+            // the form reads its settings where the program would: beside it
+            string file = System.Windows.Forms.Application.StartupPath + @"\Communication.cnf";
+            Configuration.Current = Rig.Config(ComModeType.TCPUDP, TCPUDPModeType.TCP_Client, port);
+            Configuration.writeConfiguration(file);
+            try
+            {
+                ApplicationUploader.MainForm form = new ApplicationUploader.MainForm(new string[] { rig.Project, "0", "1" });
+                form.Show();
+                // restore waits 10 s after the version info before it writes the registers back
+                for (int t = 0; t < 600 && !File.Exists(Path.Combine(device, "version.bin")); t++)
+                {
+                    System.Windows.Forms.Application.DoEvents();
+                    Thread.Sleep(50);
+                }
+                // closing aborts the upload and closes the port at once
+                form.Close();
+                Assert.True(rig.Printed(rig.Stub, "link closed", 3));
+                Thread.Sleep(10000);
+                Assert.Equal(new byte[600], File.ReadAllBytes(Path.Combine(device, "registers.bin")));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+    }
+}

@@ -1358,7 +1358,7 @@ namespace ApplicationUploader
 		{
 			try
 			{
-				Process proc = Process.Start( Application.StartupPath + "\\CommunicationSettings.exe" );
+				Process proc = Process.Start( Path.Combine( Application.StartupPath, "CommunicationSettings.exe" ) );
 			}
 			catch( System.Exception exc )
 			{

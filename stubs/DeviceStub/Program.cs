@@ -119,6 +119,7 @@ class DeviceStub
             }
         }
         socket.Close();
+        Console.WriteLine("link closed");
     }
 
     static ushort Crc(byte[] buff, int len)
