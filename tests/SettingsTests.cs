@@ -97,3 +97,21 @@ public class SettingsFormTests
         Assert.Equal(-1, new CommunicationSettings.ListViewItemComparer3(0, SortOrder.Ascending).Compare(a, b));
     }
 }
+
+public class ConnectionTests
+{
+    [Fact]
+    public void PortsHardwareAndPortThatCannotOpen()
+    {
+        Assert.NotNull(Connection.GetAvailablePorts());
+        bool loopback = false;
+        foreach (Connection.EthernetHardware hardware in Connection.GetEthernetHardware())
+            loopback |= hardware.IPaddrress == "127.0.0.1";
+        Assert.True(loopback);
+
+        Configuration.Current = new CurrentConfiguration();
+        Configuration.Current.SerialPort = "/nonexistent/ttyS9";
+        Assert.ThrowsAny<Exception>(() => Connection.SerialComOpen(7));
+        Connection.Close();
+    }
+}
