@@ -9,7 +9,7 @@ using Communication;
 // a project folder; everything started is ended on Dispose.
 public class Rig : IDisposable
 {
-    static int nextPort = 20000 + Process.GetCurrentProcess().Id % 2000 * 10;
+    static int nextPort = 10000 + Process.GetCurrentProcess().Id % 1000 * 20;
     public static string Build = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../build"));
     public string Dir = Path.Combine(Path.GetTempPath(), "rig-" + Guid.NewGuid());
     public string Project;
