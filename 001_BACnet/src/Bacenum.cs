@@ -80,8 +80,7 @@ namespace BACnet
 
         public void Set_octet(byte index, byte octet)
         {
-            if (index < value.Length)
-                value[index] = octet;
+            value[index] = octet;
         }
 
         public void Set_bits_used(byte bytes_used, byte unused_bits)

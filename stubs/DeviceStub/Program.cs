@@ -222,7 +222,7 @@ class DeviceStub
                 reply.Add(sub);
                 break;
             default:
-                return Frame(new byte[] { address, (byte)(frame[1] | 0x80), 0x01 });
+                return null;
         }
         return Frame(reply.ToArray());
     }
