@@ -41,7 +41,7 @@ public class BACnetLinkTests
         using (Rig rig = new Rig())
         {
             int port = Rig.Port();
-            rig.Device("bacnet:127.0.0.2:" + port, "instance=1001", "name=ELP20A", "model=M1", "firmware=F1", "software=S1", "description=D1");
+            rig.Device("bacnet:127.0.0.2:" + port, "instance=1001", "name=ELP20A", "model=MODEL-ONE", "firmware=F1", "software=S1", "description=D1");
             rig.Device("bacnet:127.0.0.3:" + port, "instance=77", "name=ELP20B", "model=M2", "firmware=F2", "software=S2", "description=D2");
             string file = Application.StartupPath + "\\Communication.cnf";
             CurrentConfiguration c = Rig.Config(ComModeType.BACnetIP, TCPUDPModeType.UDP, port);
@@ -62,7 +62,7 @@ public class BACnetLinkTests
                 // a click on the instance column sorts by number
                 typeof(ListView).GetMethod("OnColumnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(list, new object[] { new ColumnClickEventArgs(1) });
                 Assert.Equal(new string[] { "", "77", "ELP20B", "F2", "M2", "S2", "D2", "127.0.0.3" }, Texts(list.Items[0]));
-                Assert.Equal(new string[] { "", "1001", "ELP20A", "F1", "M1", "S1", "D1", "127.0.0.2" }, Texts(list.Items[1]));
+                Assert.Equal(new string[] { "", "1001", "ELP20A", "F1", "MODEL-ONE", "S1", "D1", "127.0.0.2" }, Texts(list.Items[1]));
                 list.Items[1].Checked = true;
                 Find<Button>(form, "buttonOK").PerformClick();
 
@@ -73,6 +73,8 @@ public class BACnetLinkTests
                 Assert.True(devices[1].Marked);
                 Assert.Equal(1001u, devices[1].Instance);
                 Assert.Equal("127.0.0.2", devices[1].IP);
+                Assert.Equal(new string[] { "ELP20A", "MODEL-ONE", "F1", "S1", "D1" },
+                             new string[] { devices[1].Name, devices[1].Model, devices[1].Firmware, devices[1].Software, devices[1].Description });
                 Assert.Equal(0, devices[1].Address.net);
             }
             finally

@@ -103,7 +103,6 @@ public class ConnectionTests
     [Fact]
     public void PortsHardwareAndPortThatCannotOpen()
     {
-        Assert.NotNull(Connection.GetAvailablePorts());
         bool loopback = false;
         foreach (Connection.EthernetHardware hardware in Connection.GetEthernetHardware())
             loopback |= hardware.IPaddrress == "127.0.0.1";

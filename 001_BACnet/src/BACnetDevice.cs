@@ -216,10 +216,13 @@ namespace BACnet
                         }
                         else if (!Bacdcode.decode_is_opening_tag_number(&pbuffer[index], 5))
                             return;
-                        // the result ends at its closing tag [4], or [5] for an error
-                        while (index < end && !Bacdcode.decode_is_closing_tag_number(&pbuffer[index], tag))
+                        index++;
+                        for (int values = (tag == 4) ? 1 : 2; values > 0 && index < end; values--)
                         {
-                            index++;
+                            byte tag_number;
+                            uint tag_len;
+                            index += Bacdcode.decode_tag_number_and_value(&pbuffer[index], &tag_number, &tag_len);
+                            index += (int)tag_len;
                         }
                         index++;
                     }
