@@ -266,23 +266,25 @@ class DeviceStub
             // ReadPropertyMultiple of the device object: each property asked for, in its order, as a string,
             // or an error result (class property, code unknown property) for one it does not have
             string[] texts = { Option("name", "ELP20"), Option("model", ""), Option("firmware", ""), Option("software", ""), Option("description", "") };
-            List<uint> ids = new List<uint> { 77, 70, 44, 12, 28 };
+            uint[] ids = { 77, 70, 44, 12, 28 };
             apdu.AddRange(new byte[] { 0x30, bip[i + 2], 14, 0x0C });
             apdu.AddRange(BigEndian(8u << 22 | instance, 4));
             apdu.Add(0x1E);
             for (int k = i + 10; k < bip.Length && bip[k] != 0x1F; k += 1 + (bip[k] & 0x07))
             {
-                if ((bip[k] & 0xF8) != 0x08)
-                    continue;   // only property ids [0], no array index [1]
+                // the property id [0] goes back as [2]
                 uint id = 0;
+                apdu.Add((byte)(bip[k] | 0x20));
                 for (int n = 1; n <= (bip[k] & 0x07); n++)
+                {
                     id = id << 8 | bip[k + n];
-                apdu.Add((byte)(0x28 | (bip[k] & 0x07)));
-                apdu.AddRange(BigEndian(id, bip[k] & 0x07));
-                if (ids.Contains(id))
+                    apdu.Add(bip[k + n]);
+                }
+                int found = Array.IndexOf(ids, id);
+                if (found >= 0)
                 {
                     apdu.Add(0x4E);
-                    apdu.AddRange(Tagged(0x70, Encoding.ASCII.GetBytes("\0" + texts[ids.IndexOf(id)])));
+                    apdu.AddRange(Tagged(0x70, Encoding.ASCII.GetBytes("\0" + texts[found])));
                     apdu.Add(0x4F);
                 }
                 else
