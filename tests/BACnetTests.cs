@@ -96,12 +96,16 @@ public class BACnetObjectTests
         BACnetMSV msv = new BACnetMSV(4, device);
         Assert.Equal(1u, msv.PresentValueFormat(1u));
         msv.data.State_Text = new string[] { "Off", "Low", "High" };
+        // states count from 1
         msv.data.Present_Value = 1;
-        Assert.Equal("Low", msv.PresentValueFormat(1u));
+        Assert.Equal("Off", msv.PresentValueFormat(1u));
+        msv.data.Present_Value = 3;
+        Assert.Equal("High", msv.PresentValueFormat(3u));
 
         DateTime t = new DateTime(2026, 3, 4, 5, 6, 7);
         Assert.Equal(t.ToString("d"), new BACnetDV(5, device).PresentValueFormat(t));
         Assert.Equal(t.ToString("T"), new BACnetTV(6, device).PresentValueFormat(t));
+        Assert.Equal(t.Date, new BACNET_DATE(t).Convert_to_datetime());
         Assert.Equal("RUNNING", new BACnetProgram(7, device).PresentValueFormat((byte)2));
     }
 
@@ -109,6 +113,10 @@ public class BACnetObjectTests
     public void ProgramSourceIsReadInBlocks()
     {
         BACnetProgram program = new BACnetProgram(8, device);
+        // the first request asks for block 1
+        byte[] buff = new byte[16];
+        Assert.Equal(4, program.EncodeReadSource(ref buff, 0));
+        Assert.Equal(new byte[] { 0x09, 0x5B, 0x19, 0x01 }, new byte[] { buff[0], buff[1], buff[2], buff[3] });
         // [1] program-location, block 1, [3] { octet string "abcde" }
         byte[] ack = { 0x19, 0x5B, 0x21, 0x01, 0x3E, 0x65, 0x05, (byte)'a', (byte)'b', (byte)'c', (byte)'d', (byte)'e', 0x3F };
         Assert.Equal(12, program.DecodeReadProgramSource(ack, 0));
@@ -116,10 +124,6 @@ public class BACnetObjectTests
         // a block out of order is not appended
         program.DecodeReadProgramSource(ack, 0);
         Assert.Equal("abcde", program.data.Source);
-
-        byte[] buff = new byte[16];
-        Assert.Equal(4, program.EncodeReadSource(ref buff, 0));
-        Assert.Equal(new byte[] { 0x09, 0x5B, 0x19, 0x05 }, new byte[] { buff[0], buff[1], buff[2], buff[3] });
     }
 
     [Fact]
@@ -188,6 +192,11 @@ public class BACnetDeviceTests
         Assert.Equal(-1, BACnetInvoke.DecodeInvokeId(new byte[4]));
         Assert.Equal(-1, BACnetInvoke.DecodeInvokeId(whoIs));
         Assert.Null(BACnetInvoke.GetDeviceByInvoke(IAm(5)));
+        // a destination address of 255 bytes: longer than any MAC address
+        byte[] routed = new byte[300];
+        new byte[] { 0x81, 0x0a, 0x01, 0x2c, 0x01, 0x20, 0x00, 0x05, 0xFF }.CopyTo(routed, 0);
+        routed[266] = 9;
+        Assert.Equal(-1, BACnetInvoke.DecodeInvokeId(routed));
     }
 
     [Fact]

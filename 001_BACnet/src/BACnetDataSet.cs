@@ -291,7 +291,7 @@ namespace BACnet
             }
         }
 
-        //===== MSV: state index into State_Text =====
+        //===== MSV: state number (from 1) into State_Text =====
         public class MSVDataTable : XDataTable
         {
             public MSVDataTable()

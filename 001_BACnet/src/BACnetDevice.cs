@@ -80,7 +80,7 @@ namespace BACnet
             {
                 index += BACNET_ADDRESS.DecodeAddress(pnpdu, ref dst, ref src);
             }
-            if (index >= end)
+            if (index < 5 || index >= end)
                 return -1;
             return index;
         }

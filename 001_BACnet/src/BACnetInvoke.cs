@@ -104,10 +104,10 @@ namespace BACnet
             fixed (byte* buff = npdu)
             {
                 // Adds the length of the network header, so index moves to the first byte of the
-                // APDU.
+                // APDU; a header the decoder refuses leaves index below 5.
                 index += BACNET_ADDRESS.DecodeAddress(buff, ref destination, ref src); // skip Addresses
             }
-            if (index < 0 || index + 1 >= BIPbuff.Length) return -1;
+            if (index < 5 || index + 1 >= BIPbuff.Length) return -1;
 
             // 0x10 in the PDU type byte returns -1.
             if (BIPbuff[index] == 0x10) return -1; // no complex-ACK

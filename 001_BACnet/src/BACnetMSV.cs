@@ -80,9 +80,9 @@ namespace BACnet
             if (data.State_Text != null && !(data.State_Text is System.DBNull))
             {
                 string[] stateStrings = (string[])data.State_Text;
-                if (stateStrings.Length > 0 && (data.Present_Value < stateStrings.Length))
+                if (stateStrings.Length > 0 && data.Present_Value > 0 && (data.Present_Value <= stateStrings.Length))
                 {
-                    return stateStrings[data.Present_Value];
+                    return stateStrings[data.Present_Value - 1];
                 }
             }
             return val;
@@ -107,7 +107,8 @@ namespace BACnet
             net = n;
         }
 
-        // This would refer to the fields in the NPDU.
+        // This would refer to the fields in the NPDU. Returns the length of the NPDU header, or -1
+        // for an address longer than MAX_MAC_LEN, which no network has.
         public unsafe static int DecodeAddress(byte* BIPbuff, ref BACNET_ADDRESS dst, ref BACNET_ADDRESS src)
         {
             int index = 1;
@@ -119,6 +120,8 @@ namespace BACnet
 
                 int i = BIPbuff[index];
                 index++;
+                if (i > Bacdef.MAX_MAC_LEN)
+                    return -1;
 
                 dst.mac = new byte[i];
                 for (i = 0; i < dst.mac.Length; i++)
@@ -134,6 +137,8 @@ namespace BACnet
 
                 int i = BIPbuff[index];
                 index++;
+                if (i > Bacdef.MAX_MAC_LEN)
+                    return -1;
 
                 src.mac = new byte[i];
                 for (i = 0; i < src.mac.Length; i++)

@@ -32,6 +32,7 @@ namespace BACnet
             BACnetIV.Clear();
             BACnetMSV.Clear();
             BACnetTV.Clear();
+            BACnetProgram.Clear();
         }
 
         public BACnetObject(BACNET_OBJECT_TYPE type,uint inst, BACnetDevice dev)

@@ -66,7 +66,7 @@ namespace BACnet
             }
         }
 
-        //encodes program source to be read
+        //encodes program source to be read: the next block of 256 bytes
         public int EncodeReadSource(ref byte[] BIPbuff, int index)
         {
             unsafe
@@ -74,7 +74,7 @@ namespace BACnet
                 fixed (byte* pbuffer = BIPbuff)
                 {
                     index += Bacdcode.encode_context_enumerated(&pbuffer[index], (byte)0, (uint)BACNET_PROPERTY_ID.PROP_PROGRAM_LOCATION);
-                    index += Bacdcode.encode_context_unsigned(&pbuffer[index], 1, (uint)data.Source.Length);
+                    index += Bacdcode.encode_context_unsigned(&pbuffer[index], 1, (uint)(data.Source.Length / 256 + 1));
                 }
             }
             return index;

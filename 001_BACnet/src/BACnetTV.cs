@@ -138,7 +138,7 @@ namespace BACnet
 
         public DateTime Convert_to_datetime()
         {
-            DateTime result = new DateTime(1, 1, 1, (int)hour, (int)min, (int)sec, (int)hundredths);
+            DateTime result = new DateTime(1, 1, 1, (int)hour, (int)min, (int)sec, (int)hundredths * 10);
             return result;
         }
     }
@@ -171,9 +171,11 @@ namespace BACnet
                 wday = 7;
         }
 
+        // The year is an offset from 1900 below 256, as encode_bacnet_date takes it, else a full
+        // year, as decode_date leaves it.
         public DateTime Convert_to_datetime()
         {
-            DateTime result = new DateTime((int)year, (int)month, (int)day);
+            DateTime result = new DateTime(year < 256 ? year + 1900 : year, (int)month, (int)day);
             return result;
         }
     }

@@ -1017,7 +1017,7 @@ namespace Communication
 			if (t <= i)
 				return 0;
 			unsafe { fixed (byte* pBIPbuff2 = BIPbuff2) i += BACNET_ADDRESS.DecodeAddress(&pBIPbuff2[i], ref destAddr, ref srcAddr); }
-			if (i >= t)
+			if (i < 5 || i >= t)
 				return 0;
 
 			// Is a segmented message?
