@@ -617,9 +617,16 @@ namespace Communication
 				//Close IO Port
 				if ((IOPort != null) && (IOPort.IsOpen))
 				{
-					// first discard everything in the buffers
-					IOPort.DiscardInBuffer();
-					IOPort.DiscardOutBuffer();
+					// first discard everything in the buffers; a port whose adapter is gone can't,
+					// and is closed all the same
+					try
+					{
+						IOPort.DiscardInBuffer();
+						IOPort.DiscardOutBuffer();
+					}
+					catch (Exception)
+					{
+					}
 					System.Threading.Thread.Sleep(Math.Max(IOPort.ReadTimeout * 2, IOPort.WriteTimeout * 2));
 					if(IOPort.IsOpen)
 						IOPort.Close();
