@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -81,6 +82,24 @@ public class BACnetLinkTests
             {
                 File.Delete(file);
             }
+        }
+    }
+
+    [Fact]
+    public void CancelDuringScanEndsProgram()
+    {
+        using (Rig rig = new Rig())
+        {
+            int port = Rig.Port();
+            rig.Device("bacnet:127.0.0.2:" + port, "instance=1001");
+            CurrentConfiguration c = Rig.Config(ComModeType.BACnetIP, TCPUDPModeType.UDP, port);
+            c.BACnetTimeout = 3000;
+            rig.Write(c);
+            Process settings = rig.Start("mono", Path.Combine(rig.Dir, "CommunicationSettings.exe"));
+            // Scan, then Cancel while the scan still listens (under Xvfb the window has no frame)
+            rig.Start("xdotool", "search --sync --name \"Communication Settings\" sleep 1 mousemove --window %1 477 420 click 1 sleep 1 mousemove --window %1 842 420 click 1").WaitForExit();
+            Assert.True(settings.WaitForExit(20000));
+            Assert.Equal(0, settings.ExitCode);
         }
     }
 
@@ -193,7 +212,7 @@ public class BACnetLinkTests
             int found = 0;
             bool finished = false;
             Configuration.Current.BroadcastIPs = new string[] { "127.0.0.2" };
-            CommunicationSettings.BACnetScanner.BACnetScanDevices(form, new Action<BACnetDevice>(delegate(BACnetDevice d) { found++; }), new Action(delegate { finished = true; }));
+            CommunicationSettings.BACnetScanner.BACnetScanDevices(form, new Action<BACnetDevice>(delegate(BACnetDevice d) { found++; }), new Action<string>(delegate(string error) { finished = error == null; }));
             IPEndPoint from = null;
             peer.Receive(ref from);     // Who-Is
             byte[] iAm = { 0x81, 0x0a, 0x00, 0x14, 0x01, 0x00, 0x10, 0x00, 0xC4, 0x02, 0x00, 0x00, 0x05, 0x22, 0x05, 0xC4, 0x91, 0x03, 0x22, 0x02, 0x05 };

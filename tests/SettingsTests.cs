@@ -94,7 +94,8 @@ public class SettingsFormTests
         Assert.True(new CommunicationSettings.ListViewItemComparer3(1, SortOrder.Ascending).Compare(a, b) > 0);
         Assert.True(new CommunicationSettings.ListViewItemComparer3(1, SortOrder.Descending).Compare(a, b) < 0);
         Assert.True(new CommunicationSettings.ListViewItemComparer3(2, SortOrder.Ascending).Compare(a, b) > 0);
-        Assert.Equal(-1, new CommunicationSettings.ListViewItemComparer3(0, SortOrder.Ascending).Compare(a, b));
+        // the first column holds only the check boxes: every row is its equal
+        Assert.Equal(0, new CommunicationSettings.ListViewItemComparer3(0, SortOrder.Ascending).Compare(a, b));
     }
 }
 

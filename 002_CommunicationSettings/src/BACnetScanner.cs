@@ -15,6 +15,7 @@ namespace CommunicationSettings
         static Delegate bacNetMethod = null, bacNetFinish = null;
         static Form bacNetForm;
 
+        // method gets each device that answers; finishOK the error that stopped the scan, or null
         public static System.Threading.Thread BACnetScanDevices(System.Windows.Forms.Form form, Delegate method, Delegate finishOK)
         {
             Thread thread = null;
@@ -30,6 +31,7 @@ namespace CommunicationSettings
 
         private static void bacNetScan()
         {
+            String error = null;
             try
             {
                 byte[] data = new byte[1500];
@@ -126,13 +128,21 @@ namespace CommunicationSettings
                     }
                 }
             }
+            catch (Exception ex)
+            {
+                error = ex.Message;
+            }
+
+            // Reached even after an exception, so the window is always told the scan has ended,
+            // and why it stopped (null when nothing went wrong); a window closed during the scan
+            // is not there to be told.
+            try
+            {
+                bacNetForm.Invoke(bacNetFinish, new object[] { error });
+            }
             catch (Exception)
             {
             }
-
-            // Reached even after an exception, since the catch swallows it, so the window is
-            // always told the scan has ended.
-            bacNetForm.Invoke(bacNetFinish);
         }
     }
 }

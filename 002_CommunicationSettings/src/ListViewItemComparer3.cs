@@ -23,7 +23,7 @@ namespace CommunicationSettings
             int returnVal = -1;
             if (col == 0)
             {
-                returnVal = -1;
+                returnVal = 0;
             }
             else if (col == 1)
             {

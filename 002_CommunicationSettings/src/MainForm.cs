@@ -462,7 +462,7 @@ namespace CommunicationSettings
 		private string fileName = Application.StartupPath + "\\Communication.cnf";
 		private SortOrder sortOrder = SortOrder.Descending;
 		private delegate void DeviceFound( BACnetDevice device );
-		private delegate void ScanFinished();
+		private delegate void ScanFinished( string error );
 
 		public MainForm()
 		{
@@ -566,10 +566,12 @@ namespace CommunicationSettings
 			showDevice( new DeviceCom( false, device.Instance, device.Name, device.Firmware, device.Model, device.Software, device.Description, device.Address, device.IP ) );
 		}
 
-		private void scanFinished()
+		private void scanFinished( string error )
 		{
 			Connection.Close();
 			comboBoxComMode_SelectedIndexChanged( null, null );
+			if( error != null )
+				MessageBox.Show( this, error, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error );
 		}
 
 		private void buttonScan_Click( object sender, EventArgs e )
