@@ -52,7 +52,8 @@ public class UploadTests
         using (Rig rig = new Rig())
         {
             int port = Rig.Port();
-            string device = rig.Device("tcp-connect:127.0.0.1:" + port);
+            // the first register read gets no reply: the uploader asks again
+            string device = rig.Device("tcp-connect:127.0.0.1:" + port, "drop=3");
             byte[] before = File.ReadAllBytes(Path.Combine(device, "registers.bin"));
             rig.Write(Rig.Config(ComModeType.TCPUDP, TCPUDPModeType.TCP_Server, port));
             rig.Upload("0 1");
@@ -98,14 +99,36 @@ public class UploadTests
     }
 
     [Fact]
+    public void TypedPasswordServesSecondPass()
+    {
+        using (Rig rig = new Rig())
+        {
+            int port = Rig.Port();
+            // the first block is refused three times, which locks the device again: a second pass
+            string device = rig.Device("tcp-listen:127.0.0.2:" + port, "password=abc", "fail=1", "failures=3");
+            CurrentConfiguration c = Rig.Config(ComModeType.TCPUDP, TCPUDPModeType.TCP_Client, port);
+            c.SoftPassProt = true;
+            c.SoftPassword = "xyz";
+            rig.Write(c);
+            rig.Upload("1");
+            // the stored password is refused, so the dialog asks, once
+            rig.Start("xdotool", "search --sync --name ^Password$ sleep 1 mousemove --window %1 100 40 click 1 type abc").WaitForExit();
+            rig.Start("xdotool", "key Return").WaitForExit();
+            Assert.True(Rig.WaitFor(Path.Combine(device, "version.bin"), 60));
+            rig.AssertSame(device, "regsdescr.bin", "menuctrl.bin", "bacnetconf.bin");
+        }
+    }
+
+    [Fact]
     public void FirmwareHandOffOverUdp()
     {
         using (Rig rig = new Rig())
         {
             int port = Rig.Port();
-            string device = rig.Device("udp:127.0.0.2:" + port, "version=1.2", "date=26-3-14");
+            // the device pads its name with 255; the file is newer by its year, older by month and day
+            string device = rig.Device("udp:127.0.0.2:" + port, "version=1.2", "date=26-3-14", "padding=255");
             Directory.CreateDirectory(Path.Combine(rig.Dir, "devices"));
-            File.WriteAllText(Path.Combine(rig.Dir, "devices", "ELP20.inf"), "1.3\n26-3-14\nELP20\n");
+            File.WriteAllText(Path.Combine(rig.Dir, "devices", "ELP20.inf"), "1.2\n27-1-5\nELP20\n");
             rig.Write(Rig.Config(ComModeType.TCPUDP, TCPUDPModeType.UDP, port));
             rig.Upload("1");
             Assert.True(Rig.WaitFor(Path.Combine(device, "version.bin"), 60));
@@ -172,6 +195,22 @@ public class UploadErrorTests
             Assert.True(rig.Printed(rig.Stub, "function 17", 30));
             Assert.False(rig.Printed(rig.Stub, "function 127 / 0", 3));
             Assert.False(File.Exists(Path.Combine(device, "project.bin")));
+        }
+    }
+
+    [Fact]
+    public void RefusedLastBlockStopsUpload()
+    {
+        using (Rig rig = new Rig())
+        {
+            int port = Rig.Port();
+            rig.Device("tcp-listen:127.0.0.2:" + port, "fail=1");
+            // a program of one block, refused every time
+            File.WriteAllBytes(Path.Combine(rig.Project, "project.bin"), new byte[100]);
+            rig.Write(Rig.Config(ComModeType.TCPUDP, TCPUDPModeType.TCP_Client, port));
+            rig.Upload("");
+            Assert.True(rig.Printed(rig.Stub, "function 127 / 1", 30));
+            Assert.False(rig.Printed(rig.Stub, "function 127 / 2", 5));
         }
     }
 

@@ -52,6 +52,7 @@ namespace ApplicationUploader
 		private delegate void ShowMessage(string text, string name, MessageBoxButtons mbb, MessageBoxIcon mbi);
 		private System.Threading.Thread thread;
 		private DialogResult dialogResult;
+		private FileStream binFile;
 
 		protected override void Dispose( bool disposing )
 		{
@@ -401,9 +402,10 @@ namespace ApplicationUploader
 		{
 			// i counts failed passes over the whole file, at most 3.
 			int i = 0;
+			string deviceSoftPassword = "";
 			do
 			{
-				FileStream binFile = null;
+				binFile = null;
 				FileInfo fi;
 				try
 				{
@@ -435,7 +437,6 @@ namespace ApplicationUploader
 				byte[] indata = new byte[2048];
 				byte[] outdata = new byte[2048];
 				int len, j;
-				string deviceSoftPassword = "";
 				int k = 0;
 				do
 				{
@@ -480,7 +481,7 @@ namespace ApplicationUploader
 								// password gives 5 character bytes, 3 zeros and an 11-byte frame.
 								for( j = 0; j < Communication.Configuration.Current.SoftPassword.Length && j < 8; j++ )
 									outdata[j+3] = (byte)Communication.Configuration.Current.SoftPassword[j];
-								deviceSoftPassword = Communication.Configuration.Current.SoftPassword;
+								if( deviceSoftPassword == "" ) deviceSoftPassword = Communication.Configuration.Current.SoftPassword;
 								for( ; j < 8; j++ )
 									outdata[j+3] = 0;
 								Communication.Connection.Send( outdata, 11 );
@@ -497,7 +498,8 @@ namespace ApplicationUploader
 								}
 								l = 0;
 							} while( l > 0 && l < 3 );
-							if( l >= 3 )
+							// a device that stops answering ends here; a refused password goes on to the user
+							if( l >= 3 && len != 3 )
 							{
 								binFile.Close();
 								return 3;
@@ -559,6 +561,7 @@ namespace ApplicationUploader
 
 				fileSize = 0;
 				byte blockId = 0;
+				int ii = 0;
 				while( fileSize < fi.Length )
 				{
 					outdata[0] = Communication.Configuration.Current.DeviceAddr;
@@ -579,7 +582,7 @@ namespace ApplicationUploader
 						j = 3 + len;
 					}
 					fileSize += len;
-					int ii = 0;
+					ii = 0;
 					do
 					{
 						Communication.Connection.Send( outdata, j );
@@ -619,8 +622,8 @@ namespace ApplicationUploader
 					Invoke( showProgressInvoke, new object[] {(int)(fileSize*100/fi.Length)} );
 				}
 				binFile.Close();
-				// Only a complete transfer clears i and ends the outer loop.
-				if( fileSize == fi.Length ) i = 0;
+				// Only a complete transfer, its last block sent too, clears i and ends the outer loop.
+				if( fileSize == fi.Length && ii < 3 ) i = 0;
 			} while( i > 0 && i < 3 );
 
 			if( i >= 3 )
@@ -674,9 +677,10 @@ namespace ApplicationUploader
 			}
 
 			byte[] infData = new byte[16];
+			StreamReader reader = null;
 			try
 			{
-				StreamReader reader = new StreamReader( Application.StartupPath + "\\devices\\" + deviceName + ".inf");
+				reader = new StreamReader( Application.StartupPath + "\\devices\\" + deviceName + ".inf");
 				string line = reader.ReadLine();
 				string[] array = line.Split('.');	// информация о версии
 				infData[0] = byte.Parse(array[0]);	// Версия
@@ -693,6 +697,7 @@ namespace ApplicationUploader
 			}
 			catch( Exception )
 			{
+				if( reader != null ) reader.Close();
 				timeOutCount = 1;
 				Invoke( updateLogInvoke, new object[] {"Firmware file not found\r\n"} );
 			}
@@ -710,7 +715,7 @@ namespace ApplicationUploader
 				// Reply bytes from 7 onward are compared with infData from index 5.
 				for( int i = 5; i < 16; ++i )
 				{
-					if( outdata[i] == 0 || outdata[i] == 255 ) break;
+					if( outdata[i+2] == 0 || outdata[i+2] == 255 ) break;
 					if( outdata[i+2] != infData[i] )
 					{
 						Invoke( showMessageInvoke, new object[] {"Device is different then firmware update file", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error} );
@@ -728,8 +733,8 @@ namespace ApplicationUploader
 					// Both values pack four bytes in the same positions: device reply bytes 3, 4,
 					// 5 and 6 line up with the file's revision, year, month and day. The update
 					// runs only when the device value is strictly smaller.
-					uint deviceVersion = (uint)(((uint)outdata[3] << 24) | ((uint)outdata[4]) | ((uint)outdata[5] << 8) | ((uint)outdata[6] << 16));
-					uint fileVersion = (uint)(((uint)infData[1] << 24) | ((uint)infData[2]) | ((uint)infData[3] << 8) | ((uint)infData[4] << 16));
+					uint deviceVersion = (uint)(((uint)outdata[3] << 24) | ((uint)outdata[4] << 16) | ((uint)outdata[5] << 8) | ((uint)outdata[6]));
+					uint fileVersion = (uint)(((uint)infData[1] << 24) | ((uint)infData[2] << 16) | ((uint)infData[3] << 8) | ((uint)infData[4]));
 					if( deviceVersion < fileVersion )
 					{
 						// The port is released while FirmwareUpdate.exe runs and reopened
@@ -794,7 +799,7 @@ namespace ApplicationUploader
 				string projectDeviceName = "";
 				try
 				{
-					StreamReader reader = new StreamReader( textBoxPath.Text + "\\project.inf");
+					reader = new StreamReader( textBoxPath.Text + "\\project.inf");
 					string line = reader.ReadLine();
 					reader.Close();
 					for( int i = 0; i < line.Length; ++i ) projectDeviceName += line[i];
@@ -827,8 +832,8 @@ namespace ApplicationUploader
 					int index = 0;
 					timeOutCount = 0;
 					// Reads 126 registers (252 bytes) per request, starting at register 0, into
-					// buff at byte offset index*2. The loop goes on while the reply byte count is
-					// 252, so a shorter reply marks the end. Example: 300 registers arrive as 126,
+					// buff at byte offset index*2. A failed request is sent again, else the loop goes
+					// on while the reply byte count is 252, so a shorter reply marks the end. Example: 300 registers arrive as 126,
 					// 126 and 48, leaving buffLen = 600. buff holds 4096 bytes, that is 2048
 					// registers; anything more is reported as a read failure.
 					do
@@ -860,7 +865,8 @@ namespace ApplicationUploader
 						}
 						buffLen += count - 3;
 						index += 126;
-					} while( outdata[2] / 2 == 126 );
+						timeOutCount = 0;
+					} while( timeOutCount > 0 || outdata[2] / 2 == 126 );
 				}
 				
 				if( deviceName.Substring(0,5) != "ELP07" && deviceName.Substring(0,5) != "ELP09" && deviceName.Substring(0,5) != "ELP10" )
@@ -1269,6 +1275,7 @@ namespace ApplicationUploader
 			catch( Exception )
 			{
 				if( file != null ) file.Close();
+				if( binFile != null ) binFile.Close();
 				return false;
 			}
 			return true;
@@ -1308,7 +1315,7 @@ namespace ApplicationUploader
 					{
 						Communication.Connection.SetBACnetAddress( d.Address, d.IP );
 						Invoke( setTotalLabelInvoke, new object[] {"Total progress for device instance " + d.Instance.ToString() + ":"} );
-						ret = downloadDevice();
+						if( ! downloadDevice() ) ret = false;
 					}
 				}
 			}

@@ -8,6 +8,8 @@
 // mono DeviceStub.exe link=<tcp-listen|tcp-connect|udp|bacnet>:<ip>:<port> folder=<dir>
 //     [address=1] [name=ELP20] [version=1.2] [date=26-3-14] [password=] [registers=300]
 //     [instance=1] [model=] [firmware=] [software=] [description=]
+//     [padding=0] (the byte after the name) [drop=<function>] (no reply to its first request)
+//     [fail=<sub>] (every 127/<sub> frame refused, which locks the device again) [failures=<count>]
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,6 +25,7 @@ class DeviceStub
     static string name, folder, password, file;
     static byte[] version = new byte[5];    // version, revision, year, month, day
     static bool locked;
+    static int failures;    // how many frames fail= refuses, -1 for all
     static ushort[] registers;
 
     static string Option(string key, string value)
@@ -42,6 +45,7 @@ class DeviceStub
         folder = Option("folder", ".");
         password = Option("password", "");
         locked = password != "";
+        failures = int.Parse(Option("failures", "-1"));
         string[] v = Option("version", "1.2").Split('.');
         string[] d = Option("date", "26-3-14").Split('-');
         version = new byte[] { byte.Parse(v[0]), byte.Parse(v[1]), byte.Parse(d[0]), byte.Parse(d[1]), byte.Parse(d[2]) };
@@ -151,6 +155,11 @@ class DeviceStub
         if (len < 4 || frame[0] != address || Crc(frame, len - 2) != (frame[len - 2] | frame[len - 1] << 8))
             return null;
         len -= 2;
+        if (Option("drop", "") == frame[1].ToString())
+        {
+            options.Remove("drop");
+            return null;
+        }
         List<byte> reply = new List<byte>();
         reply.Add(address);
         reply.Add(frame[1]);
@@ -161,6 +170,8 @@ class DeviceStub
             case 17:
                 reply.AddRange(version);
                 byte[] deviceName = new byte[11];
+                for (int i = 0; i < deviceName.Length; i++)
+                    deviceName[i] = byte.Parse(Option("padding", "0"));
                 Encoding.ASCII.GetBytes(name, 0, Math.Min(name.Length, 11), deviceName, 0);
                 reply.AddRange(deviceName);
                 break;
@@ -188,6 +199,12 @@ class DeviceStub
                 break;
             case 127:
                 string pass = Encoding.ASCII.GetString(frame, 3, Math.Max(0, Math.Min(8, len - 3))).TrimEnd('\0');
+                if (Option("fail", "") == sub.ToString() && failures != 0)
+                {
+                    failures--;
+                    locked = password != "";
+                    return Frame(new byte[] { address, 255, 0x04 });
+                }
                 string[] files = { "project", null, "regsdefvals", "alarms", null, "regsdescr", null, "menuctrl", null, "bacnetconf" };
                 if (sub < files.Length && files[sub] != null)
                 {
