@@ -833,9 +833,10 @@ namespace ApplicationUploader
 					timeOutCount = 0;
 					// Reads 126 registers (252 bytes) per request, starting at register 0, into
 					// buff at byte offset index*2. A failed request is sent again, else the loop goes
-					// on while the reply byte count is 252, so a shorter reply marks the end. Example: 300 registers arrive as 126,
-					// 126 and 48, leaving buffLen = 600. buff holds 4096 bytes, that is 2048
-					// registers; anything more is reported as a read failure.
+					// on while the reply byte count is 252, so a shorter reply marks the end.
+					// Example: 300 registers arrive as 126, 126 and 48, leaving buffLen = 600. buff
+					// holds 4096 bytes, that is 2048 registers; anything more is reported as a read
+					// failure.
 					do
 					{
 						outdata[0] = Communication.Configuration.Current.DeviceAddr;
