@@ -97,7 +97,7 @@ public class BACnetLinkTests
             rig.Write(c);
             Process settings = rig.Start("mono", Path.Combine(rig.Dir, "CommunicationSettings.exe"));
             // Scan, then Cancel while the scan still listens (under Xvfb the window has no frame)
-            rig.Start("xdotool", "search --sync --name \"Communication Settings\" sleep 1 mousemove --window %1 477 420 click 1 sleep 1 mousemove --window %1 842 420 click 1").WaitForExit();
+            rig.Start("xdotool", "search --sync --onlyvisible --name \"Communication Settings\" sleep 1 mousemove --window %1 477 420 click 1 sleep 1 mousemove --window %1 842 420 click 1").WaitForExit();
             Assert.True(settings.WaitForExit(20000));
             Assert.Equal(0, settings.ExitCode);
         }

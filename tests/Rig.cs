@@ -107,6 +107,17 @@ public class Rig : IDisposable
         return false;
     }
 
+    // the value of a NAME=value line that a process printed before it ended
+    public int Value(Process process, string name)
+    {
+        process.WaitForExit();
+        lock (output[process])
+            foreach (string line in output[process])
+                if (line != null && line.StartsWith(name + "="))
+                    return int.Parse(line.Substring(name.Length + 1));
+        throw new InvalidOperationException(name + " not printed");
+    }
+
     public static bool WaitFor(string file, int seconds)
     {
         for (int t = 0; t < seconds * 10 && !File.Exists(file); t++)

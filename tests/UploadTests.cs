@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Threading;
 using Communication;
@@ -112,11 +113,38 @@ public class UploadTests
             rig.Write(c);
             rig.Upload("1");
             // the stored password is refused, so the dialog asks, once
-            rig.Start("xdotool", "search --sync --name ^Password$ sleep 1 mousemove --window %1 100 40 click 1 type abc").WaitForExit();
+            Process dialog = rig.Start("xdotool", "search --sync --onlyvisible --name ^Password$ sleep 1 getwindowgeometry --shell %1 mousemove --window %1 100 40 click 1");
+            int x = rig.Value(dialog, "X"), y = rig.Value(dialog, "Y");
+            rig.Start("xdotool", "type abc").WaitForExit();
+            // a Return that comes before the dialog has taken the keys closes it ahead of them
+            for (int t = 0; t < 100 && Stars(x + 14, y + 34) < 3; t++)
+                Thread.Sleep(100);
+            Assert.Equal(3, Stars(x + 14, y + 34));
             rig.Start("xdotool", "key Return").WaitForExit();
             Assert.True(Rig.WaitFor(Path.Combine(device, "version.bin"), 60));
             rig.AssertSame(device, "regsdescr.bin", "menuctrl.bin", "bacnetconf.bin");
         }
+    }
+
+    // the characters that the password box at x, y shows: a run of dark columns for each star,
+    // where the caret stands alone only in an empty box and else touches the last star
+    static int Stars(int x, int y)
+    {
+        Bitmap box = new Bitmap(236, 16);
+        using (Graphics graphics = Graphics.FromImage(box))
+            graphics.CopyFromScreen(x, y, 0, 0, box.Size);
+        int runs = 0;
+        bool dark = false;
+        for (int i = 0; i < box.Width; i++)
+        {
+            bool column = false;
+            for (int j = 0; j < box.Height; j++)
+                column |= box.GetPixel(i, j).GetBrightness() < 0.5f;
+            if (column && !dark)
+                runs++;
+            dark = column;
+        }
+        return runs;
     }
 
     [Fact]
