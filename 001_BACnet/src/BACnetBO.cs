@@ -8,7 +8,7 @@ namespace BACnet
     public class BACnetBO : BACnetObject
     {
         static BACnetDataSet.StatusDataTable table;
-        public BACnetDataSet.XRow data;
+        public BACnetDataSet.StatusRow data;
 
         static BACnetBO()
         {
@@ -23,9 +23,9 @@ namespace BACnet
         public BACnetBO(uint inst, BACnetDevice dev)
             : base(BACNET_OBJECT_TYPE.OBJECT_BINARY_OUTPUT, inst, dev)
         {
-            data = table.NewXRow();
+            data = table.NewStatusRow();
             data.ParentObject = obj_data.ID;
-            table.AddXRow(data);
+            table.AddStatusRow(data);
         }
     }
 }

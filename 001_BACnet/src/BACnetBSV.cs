@@ -8,7 +8,7 @@ namespace BACnet
     public class BACnetBSV : BACnetObject
     {
         static BACnetDataSet.StatusDataTable table;
-        public BACnetDataSet.XRow data;
+        public BACnetDataSet.StatusRow data;
 
         static BACnetBSV()
         {
@@ -23,9 +23,9 @@ namespace BACnet
         public BACnetBSV(uint inst, BACnetDevice dev)
             : base(BACNET_OBJECT_TYPE.OBJECT_BITSTRING_VALUE, inst, dev)
         {
-            data = table.NewXRow();
+            data = table.NewStatusRow();
             data.ParentObject = obj_data.ID;
-            table.AddXRow(data);
+            table.AddStatusRow(data);
         }
     }
 }

@@ -8,9 +8,9 @@ namespace BACnet
     /// </summary>
     public class BACnetDataSet : DataSet
     {
-        public class XDataTable : DataTable
+        public class BaseDataTable : DataTable
         {
-            public XDataTable(string name)
+            public BaseDataTable(string name)
                 : base(name)
             {
             }
@@ -31,9 +31,9 @@ namespace BACnet
             }
         }
 
-        public class XRow : DataRow
+        public class StatusRow : DataRow
         {
-            public XRow(DataRowBuilder builder)
+            public StatusRow(DataRowBuilder builder)
                 : base(builder)
             {
             }
@@ -64,7 +64,7 @@ namespace BACnet
         }
 
         //===== Object: one row for every object of every device =====
-        public class ObjectDataTable : XDataTable
+        public class ObjectDataTable : BaseDataTable
         {
             public ObjectDataTable()
                 : base("Object")
@@ -129,7 +129,7 @@ namespace BACnet
         }
 
         //===== AI and AO: analog value with units =====
-        public class AIDataTable : XDataTable
+        public class AIDataTable : BaseDataTable
         {
             public AIDataTable()
                 : this("AI")
@@ -150,7 +150,7 @@ namespace BACnet
             protected override DataRow NewRowFromBuilder(DataRowBuilder builder) { return new AIRow(builder); }
         }
 
-        public class AIRow : XRow
+        public class AIRow : StatusRow
         {
             public AIRow(DataRowBuilder builder)
                 : base(builder)
@@ -192,7 +192,7 @@ namespace BACnet
         }
 
         //===== BI: binary value with its texts =====
-        public class BIDataTable : XDataTable
+        public class BIDataTable : BaseDataTable
         {
             public BIDataTable()
                 : base("BI")
@@ -209,7 +209,7 @@ namespace BACnet
             protected override DataRow NewRowFromBuilder(DataRowBuilder builder) { return new BIRow(builder); }
         }
 
-        public class BIRow : XRow
+        public class BIRow : StatusRow
         {
             public BIRow(DataRowBuilder builder)
                 : base(builder)
@@ -236,7 +236,7 @@ namespace BACnet
         }
 
         //===== DV and TV: date and time values =====
-        public class DVDataTable : XDataTable
+        public class DVDataTable : BaseDataTable
         {
             public DVDataTable()
                 : this("DV")
@@ -256,7 +256,7 @@ namespace BACnet
             protected override DataRow NewRowFromBuilder(DataRowBuilder builder) { return new DVRow(builder); }
         }
 
-        public class DVRow : XRow
+        public class DVRow : StatusRow
         {
             public DVRow(DataRowBuilder builder)
                 : base(builder)
@@ -292,7 +292,7 @@ namespace BACnet
         }
 
         //===== MSV: state number (from 1) into State_Text =====
-        public class MSVDataTable : XDataTable
+        public class MSVDataTable : BaseDataTable
         {
             public MSVDataTable()
                 : base("MSV")
@@ -308,7 +308,7 @@ namespace BACnet
             protected override DataRow NewRowFromBuilder(DataRowBuilder builder) { return new MSVRow(builder); }
         }
 
-        public class MSVRow : XRow
+        public class MSVRow : StatusRow
         {
             public MSVRow(DataRowBuilder builder)
                 : base(builder)
@@ -329,7 +329,7 @@ namespace BACnet
         }
 
         //===== Program: state and source =====
-        public class ProgramDataTable : XDataTable
+        public class ProgramDataTable : BaseDataTable
         {
             public ProgramDataTable()
                 : base("Program")
@@ -345,7 +345,7 @@ namespace BACnet
             protected override DataRow NewRowFromBuilder(DataRowBuilder builder) { return new ProgramRow(builder); }
         }
 
-        public class ProgramRow : XRow
+        public class ProgramRow : StatusRow
         {
             public ProgramRow(DataRowBuilder builder)
                 : base(builder)
@@ -366,7 +366,7 @@ namespace BACnet
         }
 
         //===== AV, BO, BSV, BV, IV: the status columns only =====
-        public class StatusDataTable : XDataTable
+        public class StatusDataTable : BaseDataTable
         {
             public StatusDataTable(string name)
                 : base(name)
@@ -374,10 +374,10 @@ namespace BACnet
                 AddStatusColumns();
             }
 
-            public XRow NewXRow() { return (XRow)NewRow(); }
-            public void AddXRow(XRow row) { Rows.Add(row); }
-            protected override Type GetRowType() { return typeof(XRow); }
-            protected override DataRow NewRowFromBuilder(DataRowBuilder builder) { return new XRow(builder); }
+            public StatusRow NewStatusRow() { return (StatusRow)NewRow(); }
+            public void AddStatusRow(StatusRow row) { Rows.Add(row); }
+            protected override Type GetRowType() { return typeof(StatusRow); }
+            protected override DataRow NewRowFromBuilder(DataRowBuilder builder) { return new StatusRow(builder); }
         }
     }
 }
