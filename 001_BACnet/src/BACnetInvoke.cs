@@ -56,8 +56,7 @@ namespace BACnet
                 }
             }
 
-            Invoke new_inv = new Invoke(put, obj);
-            invokes.Add(new_inv);
+            invokes.Add(new Invoke(put, obj));
 
             return put;
         }
@@ -89,11 +88,11 @@ namespace BACnet
             if (BIPbuff == null || BIPbuff.Length < 5)
                 return -1;
 
-            if ((BIPbuff[0] != 0x81) || (BIPbuff[1] != 0x0a) || (BIPbuff[4] != 0x01))
+            if ((BIPbuff[0] != Bacdef.BVLL_TYPE_BACNET_IP) || (BIPbuff[1] != 0x0a) || (BIPbuff[4] != Bacdef.BACNET_PROTOCOL_VERSION))
                 return -1;
 
             // Bytes 2 and 3 hold the message length, high byte first: 0x00 and 0x19 give 25.
-            int apdu_len = (int)BIPbuff[2] << 8 | (int)BIPbuff[3];
+            int apdu_len = BIPbuff[2] << 8 | BIPbuff[3];
             int index = 5;
             BACNET_ADDRESS destination = new BACNET_ADDRESS();
             BACNET_ADDRESS src = new BACNET_ADDRESS();

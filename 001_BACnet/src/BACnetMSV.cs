@@ -98,7 +98,7 @@ namespace BACnet
         public BACNET_ADDRESS()
         {
             mac = new byte[0];
-            net = 0xFFFF;
+            net = Bacdef.BACNET_BROADCAST_NETWORK;
         }
 
         public BACNET_ADDRESS(byte[] m, ushort n)

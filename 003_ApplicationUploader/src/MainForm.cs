@@ -434,8 +434,8 @@ namespace ApplicationUploader
 				}
 			
 				int fileSize;
-				byte[] indata = new byte[2048];
-				byte[] outdata = new byte[2048];
+				byte[] indata = new byte[Communication.Connection.MAX_BUFF_LEN];
+				byte[] outdata = new byte[Communication.Connection.MAX_BUFF_LEN];
 				int len, j;
 				int k = 0;
 				do
@@ -634,8 +634,7 @@ namespace ApplicationUploader
 		// при ошибке возвращает FALSE
 		private bool downloadDevice()
 		{
-			byte[] indata = new byte[2048];
-			byte[] outdata = new byte[2048];
+			byte[] outdata = new byte[Communication.Connection.MAX_BUFF_LEN];
 			int timeOutCount = 0;
 			Invoke( updateLogBeltInvoke, new object[] {"Check firmware version"} );
 			Invoke( updateLogInvoke, new object[] {"Check firmware version\r\n"} );

@@ -280,16 +280,14 @@ namespace Communication
 			EthernetHardware[] hardwares = new EthernetHardware[i];
 
 			i = 0;
-			IPInterfaceProperties properti;
-
-			foreach (NetworkInterface adapter1 in interfaces)
+			foreach (NetworkInterface adapter in interfaces)
 			{
-				properti = adapter1.GetIPProperties();
-				foreach (UnicastIPAddressInformation ip in properti.UnicastAddresses)
+				properties = adapter.GetIPProperties();
+				foreach (UnicastIPAddressInformation ip in properties.UnicastAddresses)
 				{
 					if (ip.Address.AddressFamily == AddressFamily.InterNetwork)
 					{
-						hardwares[i] = new EthernetHardware(ip.Address.ToString(), adapter1.Name, adapter1.Description);
+						hardwares[i] = new EthernetHardware(ip.Address.ToString(), adapter.Name, adapter.Description);
 						i++;
 					}
 				}
@@ -678,8 +676,7 @@ namespace Communication
 							int t = Environment.TickCount;
 							do
 							{
-								int n = IOPort.BytesToRead;
-								numBytes = (uint)n;
+								numBytes = (uint)IOPort.BytesToRead;
 							} while (numBytes == 0 && ((Environment.TickCount - t) < Delay));
 
 							if (numBytes == 0)
@@ -828,13 +825,13 @@ namespace Communication
 				if (sum0 != buff[numBytes - 2] || sum1 != buff[numBytes - 1])
 				{
 					//CRC error!
-					return -(((int)numBytes));
+					return -(int)numBytes;
 				}
-				return (int)((int)numBytes - 2);
+				return (int)numBytes - 2;
 			}
 			else
 			{
-				return -(((int)numBytes));	//These responses aren't in the right format or they are too short!
+				return -(int)numBytes;	//These responses aren't in the right format or they are too short!
 			}
 		}
 
@@ -1011,7 +1008,7 @@ namespace Communication
 			int t = Connection.BACnetReceivePDU(ref BIPbuff2, ref ip);
 
 			// PDU, Original-Unicast-NPDU    
-			if ((BIPbuff2[0] != 0x81) || (BIPbuff2[1] != 0x0A) || (BIPbuff2[4] != 1))
+			if ((BIPbuff2[0] != Bacdef.BVLL_TYPE_BACNET_IP) || (BIPbuff2[1] != 0x0A) || (BIPbuff2[4] != Bacdef.BACNET_PROTOCOL_VERSION))
 			{
 				return 0;
 			}
