@@ -6,7 +6,7 @@ using System.Threading;
 using Communication;
 using Xunit;
 
-// Each job through the real ApplicationUploader.exe against the device stand-in.
+// Each upload through the real ApplicationUploader.exe against the device stand-in.
 public class UploadTests
 {
     static string[] all = { "project.bin", "regsdefvals.bin", "alarms.bin", "regsdescr.bin", "menuctrl.bin", "bacnetconf.bin", "version.bin" };
