@@ -1,5 +1,4 @@
 using System;
-using BACNET_APPLICATION_TAG_ = BACnet.BACNET_APPLICATION_TAG;
 
 namespace BACnet
 {
@@ -319,7 +318,7 @@ namespace BACnet
 
         public unsafe static int encode_application_null(byte* apdu)
         {
-            return encode_tag(apdu, (byte)BACNET_APPLICATION_TAG_.BACNET_APPLICATION_TAG_NULL, false, 0);
+            return encode_tag(apdu, (byte)BACNET_APPLICATION_TAG.BACNET_APPLICATION_TAG_NULL, false, 0);
         }
 
         public unsafe static int encode_context_boolean(byte* apdu, byte tag_number, bool boolean_value)
@@ -350,7 +349,7 @@ namespace BACnet
 
             if (boolean_value)
                 value = 1;
-            len = encode_tag(apdu, (byte)BACNET_APPLICATION_TAG_.BACNET_APPLICATION_TAG_BOOLEAN, false, value);
+            len = encode_tag(apdu, (byte)BACNET_APPLICATION_TAG.BACNET_APPLICATION_TAG_BOOLEAN, false, value);
 
             return (len);
         }
@@ -496,7 +495,7 @@ namespace BACnet
 
             // NOTE: The encode_tag is being sent a non context tag
             len = encode_bacnet_unsigned(&apdu[1], value);
-            len += encode_tag(apdu, (byte)BACNET_APPLICATION_TAG_.BACNET_APPLICATION_TAG_UNSIGNED_INT, false, (uint)len);
+            len += encode_tag(apdu, (byte)BACNET_APPLICATION_TAG.BACNET_APPLICATION_TAG_UNSIGNED_INT, false, (uint)len);
 
             return (len);
         }
@@ -541,7 +540,7 @@ namespace BACnet
             int len = 0;    // total length of the apdu, return value
 
             len = encode_bacnet_signed(&apdu[1], value);
-            len += encode_tag(apdu, (byte)BACNET_APPLICATION_TAG_.BACNET_APPLICATION_TAG_SIGNED_INT, false, (uint)len);
+            len += encode_tag(apdu, (byte)BACNET_APPLICATION_TAG.BACNET_APPLICATION_TAG_SIGNED_INT, false, (uint)len);
 
             return (len);
         }
@@ -566,7 +565,7 @@ namespace BACnet
             int len = 0;    // total length of the apdu, return value
 
             len = Bacreal.encode_bacnet_real(value, &apdu[1]);
-            len += encode_tag(apdu, (byte)BACNET_APPLICATION_TAG_.BACNET_APPLICATION_TAG_REAL, false, (uint)len);
+            len += encode_tag(apdu, (byte)BACNET_APPLICATION_TAG.BACNET_APPLICATION_TAG_REAL, false, (uint)len);
 
             return (len);
         }
@@ -591,7 +590,7 @@ namespace BACnet
             int len = 0;    // total length of the apdu, return value
 
             len = Bacreal.encode_bacnet_double(value, &apdu[2]);
-            len += encode_tag(apdu, (byte)BACNET_APPLICATION_TAG_.BACNET_APPLICATION_TAG_DOUBLE, false, (uint)len);
+            len += encode_tag(apdu, (byte)BACNET_APPLICATION_TAG.BACNET_APPLICATION_TAG_DOUBLE, false, (uint)len);
 
             return (len);
         }
@@ -636,7 +635,7 @@ namespace BACnet
             int len = 0;    // length of the apdu, return value
 
             len = encode_bacnet_enumerated(&apdu[1], value);
-            len += encode_tag(apdu, (byte)BACNET_APPLICATION_TAG_.BACNET_APPLICATION_TAG_ENUMERATED, false, (uint)len);
+            len += encode_tag(apdu, (byte)BACNET_APPLICATION_TAG.BACNET_APPLICATION_TAG_ENUMERATED, false, (uint)len);
 
             return (len);
         }
@@ -707,7 +706,7 @@ namespace BACnet
 
             if (octet_string != null)
             {
-                apdu_len = encode_tag(apdu, (byte)BACNET_APPLICATION_TAG_.BACNET_APPLICATION_TAG_OCTET_STRING, false, (uint)len);
+                apdu_len = encode_tag(apdu, (byte)BACNET_APPLICATION_TAG.BACNET_APPLICATION_TAG_OCTET_STRING, false, (uint)len);
                 if ((apdu_len + len) < 480)
                 {
                     apdu_len += encode_octet_bytes_string(&apdu[apdu_len], octet_string, len);
@@ -784,7 +783,7 @@ namespace BACnet
 
             /* +1 is for the character set octet that is 
                 prepended to the characters that make up the string. */
-            apdu_len = encode_tag(apdu, (byte)BACNET_APPLICATION_TAG_.BACNET_APPLICATION_TAG_CHARACTER_STRING, false, (uint)(char_string.Length + 1));
+            apdu_len = encode_tag(apdu, (byte)BACNET_APPLICATION_TAG.BACNET_APPLICATION_TAG_CHARACTER_STRING, false, (uint)(char_string.Length + 1));
             if ((apdu_len + char_string.Length + 1) < 480)
             {
                 apdu_len += encode_bacnet_character_string(&apdu[apdu_len], char_string);
@@ -894,7 +893,7 @@ namespace BACnet
             int apdu_len = 0;           // length of apdu, return value
 
             apdu_len = encode_bacnet_object_id(&apdu[1], object_type, instance);
-            apdu_len += encode_tag(apdu, (byte)BACNET_APPLICATION_TAG_.BACNET_APPLICATION_TAG_OBJECT_ID, false, (uint)apdu_len);
+            apdu_len += encode_tag(apdu, (byte)BACNET_APPLICATION_TAG.BACNET_APPLICATION_TAG_OBJECT_ID, false, (uint)apdu_len);
 
             return (apdu_len);
         }
@@ -1026,7 +1025,7 @@ namespace BACnet
             int len = 0;
 
             len = encode_bacnet_time(&apdu[1], ref btime);
-            len += encode_tag(apdu, (byte)BACNET_APPLICATION_TAG_.BACNET_APPLICATION_TAG_TIME, false, (uint)len);
+            len += encode_tag(apdu, (byte)BACNET_APPLICATION_TAG.BACNET_APPLICATION_TAG_TIME, false, (uint)len);
 
             return (len);
         }
@@ -1071,7 +1070,7 @@ namespace BACnet
             int len = 0;
 
             len = encode_bacnet_date(&apdu[1], ref bdate);
-            len += encode_tag(apdu, (byte)BACNET_APPLICATION_TAG_.BACNET_APPLICATION_TAG_DATE, false, (uint)len);
+            len += encode_tag(apdu, (byte)BACNET_APPLICATION_TAG.BACNET_APPLICATION_TAG_DATE, false, (uint)len);
 
             return (len);
         }
