@@ -116,7 +116,8 @@ public class UploadTests
             Process dialog = rig.Start("xdotool", "search --sync --onlyvisible --name ^Password$ sleep 1 getwindowgeometry --shell %1 mousemove --window %1 100 40 click 1");
             int x = rig.Value(dialog, "X"), y = rig.Value(dialog, "Y");
             rig.Start("xdotool", "type abc").WaitForExit();
-            // a Return that comes before the dialog has taken the keys closes it ahead of them
+            // a Return that comes before the dialog has taken the keys closes it ahead of them; the
+            // inside of the box lies at 14, 34 in the dialog (the box at 12, 32, within its border)
             for (int t = 0; t < 100 && Stars(x + 14, y + 34) < 3; t++)
                 Thread.Sleep(100);
             Assert.Equal(3, Stars(x + 14, y + 34));
